@@ -198,10 +198,12 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 		{
 			Name = name;
 			CommandMode = mode;
-			// Length throws unless VariableLength is true, and this constructor leaves it false,
-			// so this call throws InvalidOperationException.
+			// A command made in code is variable length, with no preamble or data fields.
+			VariableLength = true;
 			Length = length;
 			DataVector = new BitVector(length * 8);
+			PreambleFields = new FieldCollection();
+			DataFields = new FieldCollection();
 		}
 
 		/// <summary>
@@ -387,10 +389,8 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 					cmd.CommandMode = CommandMode.Other;
 					break;
 				default:
-					// The message shows cmd.CommandMode, which at this point still holds its
-					// default value, not the invalid XML type.
 					throw new ConfigFileError("Invalid Type '" +
-						cmd.CommandMode + "' specified in " + scope);
+						xmlCmd.Type + "' specified in " + scope);
 			}
 
 			try
@@ -416,9 +416,7 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 			}
 			catch
 			{
-				// The message shows the value already in cmd.Mask (still 0), not the text that
-				// failed to parse.
-				throw new ConfigFileError("Invalid Mask '" + cmd.Mask +
+				throw new ConfigFileError("Invalid Mask '" + xmlCmd.Mask +
 					"' specified in " + scope);
 			}
 
@@ -443,7 +441,7 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 			}
 			catch
 			{
-				throw new ConfigFileError("Invalid ReadMask '" + cmd.ReadMask +
+				throw new ConfigFileError("Invalid ReadMask '" + xmlCmd.ReadMask +
 					"' specified in " + scope);
 			}
 
@@ -468,7 +466,7 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 			}
 			catch
 			{
-				throw new ConfigFileError("Invalid WriteMask '" + cmd.WriteMask +
+				throw new ConfigFileError("Invalid WriteMask '" + xmlCmd.WriteMask +
 					"' specified in " + scope);
 			}
 
@@ -589,11 +587,11 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 				// 12..15.
 				int toBit = fromBit + (xmlField.Size - 1);
 				numBits += xmlField.Size;
-				for (int bit = fromBit; bit <= toBit; bit++)
+				// Bits past maxNumBits are left to the "Too many bits" check below.
+				for (int bit = fromBit; bit <= toBit && bit < maxNumBits; bit++)
 				{
 					// Because bits are assigned consecutively this check fires only if a size is
-					// zero or negative makes ranges collapse; a size that runs past maxNumBits
-					// throws IndexOutOfRangeException here instead of ConfigFileError.
+					// zero or negative makes ranges collapse.
 					if (bitUsed[bit])
 					{
 						throw new ConfigFileError("Field '" + xmlField.Id + "' overlaps another field in " + scope);

@@ -139,12 +139,12 @@ namespace ZalteVan.COMMIFNet.TestLibrary {
 					}
 					//Load all the register file's repeated registers
 					if (regfile.RepeatedRegisters != null) {
+						String regfileScope = loadScope2;
 						foreach (XML.RepeatedRegister repReg in regfile.RepeatedRegisters) {
 							uint baseAddr = 0;
-							// The prefix is added on each pass through the loop, so for later
-							// repeated registers the scope text also carries the names of earlier
-							// ones.
-							loadScope2 = "repeated register '" + repReg.Id + "', " + loadScope2;
+							// Each repeated register's scope names it alone, before the register
+							// file.
+							loadScope2 = "repeated register '" + repReg.Id + "', " + regfileScope;
 							try {
 								baseAddr = Convert.ToUInt32(repReg.BaseAddr);
 							} catch {
