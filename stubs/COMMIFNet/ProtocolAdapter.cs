@@ -89,7 +89,17 @@ namespace ZalteVan.COMMIFNet
         {
             device.CheckUnlocked();
             device.LastEEPROMWrite = new int[] { address, pageSize, model, useImageDefinition ? 1 : 0, spiClockSpeed };
-            System.Array.Copy(data, 0, device.EEPROM, address, data.Length);
+            // The data goes a page of pageSize at a time; as a real EEPROM does, the device wraps
+            // a page write that runs past the end of one of its own pages to that page's start.
+            int length;
+            for (int offset = 0; offset < data.Length; offset += length)
+            {
+                int start = address + offset;
+                length = System.Math.Min(data.Length - offset, pageSize - start % pageSize);
+                int page = start - start % device.EEPROMPageSize;
+                for (int i = 0; i < length; i++)
+                    device.EEPROM[page + (start - page + i) % device.EEPROMPageSize] = data[offset + i];
+            }
         }
 
         public void WriteOTP(int address, ulong data)
