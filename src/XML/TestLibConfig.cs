@@ -69,35 +69,35 @@ namespace ZalteVan.COMMIFNet.TestLibrary.XML
         SDAHidden
     }
 
-    public class Register
+    /// <summary>
+    /// What a register and a repeated register have in common.
+    /// </summary>
+    public abstract class RegisterBase
     {
         [XmlAttribute] public string Id;
-        [XmlAttribute] public string Addr;
         [XmlAttribute] public int FromBit = 0;
         [XmlAttribute] public int ToBit = 19;
         [XmlAttribute] public TypeInputSelects Type;
         [XmlAttribute] public string ResetValue;
         [XmlAttribute] public string Description;
         [XmlElement("DataType")] public DataType DataType;
+    }
+
+    public class Register : RegisterBase
+    {
+        [XmlAttribute] public string Addr;
         [XmlElement("Field")] public Field[] Fields;
     }
 
     /// <summary>
     /// Registers RepeatFrom to RepeatTo, each 'x' in the Id standing for the index.
     /// </summary>
-    public class RepeatedRegister
+    public class RepeatedRegister : RegisterBase
     {
-        [XmlAttribute] public string Id;
         [XmlAttribute] public string BaseAddr;
         [XmlAttribute] public string xAddrOffsetMultiplier;
         [XmlAttribute] public string RepeatFrom;
         [XmlAttribute] public string RepeatTo;
-        [XmlAttribute] public int FromBit = 0;
-        [XmlAttribute] public int ToBit = 19;
-        [XmlAttribute] public TypeInputSelects Type;
-        [XmlAttribute] public string ResetValue;
-        [XmlAttribute] public string Description;
-        [XmlElement("DataType")] public DataType DataType;
         [XmlElement("Field")] public Field[] RepeatedFields;
     }
 
@@ -181,15 +181,12 @@ namespace ZalteVan.COMMIFNet.TestLibrary.XML
         Skip
     }
 
-    public class CommandField
+    /// <summary>
+    /// A command field: a label field with an access mode.
+    /// </summary>
+    public class CommandField : LabelField
     {
-        [XmlAttribute] public string Id;
-        [XmlAttribute] public int Size;
         [XmlAttribute] public CommandFieldMode Type;
-        [XmlAttribute] public string DefaultValue;
-        [XmlAttribute] public string Description;
-        [XmlElement("DataType")] public DataType DataType;
-        [XmlElement("Value")] public Value[] Values;
     }
 
     public class Application
