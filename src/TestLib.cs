@@ -228,8 +228,6 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 
 		public static GlobalPreferences GlobalPreferences { get; private set; }
 
-		private static readonly XmlSerializer ConfigSerializer = new XmlSerializer(typeof(XML.TestLibConfig));
-
 		static TestLib()
 		{
 			Powers = new long[33];
@@ -364,7 +362,7 @@ namespace ZalteVan.COMMIFNet.TestLibrary
 				{
 					try
 					{
-						return (XML.TestLibConfig)ConfigSerializer.Deserialize(reader);
+						return (XML.TestLibConfig)new XmlSerializer(typeof(XML.TestLibConfig)).Deserialize(reader);
 					}
 					catch (InvalidOperationException ex)
 					{
