@@ -81,71 +81,87 @@ namespace ZalteVan.COMMIFNet.TestLibrary
                     this.TestLib.Locations[str].Selected = false;
                     this.TestLib.Locations.Remove(str);
                 }
+
+                // Those items are gone, so no application stays current until this one has loaded.
+                this.TestLib.CurrentApplication = null;
             }
 
             List<string> locationSetList = new List<string>();
             List<string> locationList = new List<string>();
             List<string> commandList = new List<string>();
 
-            // A failure part way through leaves the items added so far in the library, while
-            // CurrentApplication still points to the previous application, whose name lists no
-            // longer cover them.
-            foreach (ZalteVan.COMMIFNet.TestLibrary.XML.LocationSet xmlLocSet in XMLConfig.LocationSets)
+            // A failure part way through removes the items added so far, so that a later Load
+            // finds none of them.
+            try
             {
-                LocationSet locSet = new LocationSet(xmlLocSet.Id);
-                string scope = "location set '" + xmlLocSet.Id + "', application '" + this.Name + "'.";
-
-                if (xmlLocSet.Labels == null)
-                    throw new ConfigFileError("Expected to find a Labels element in " + scope);
-                // Only Platform location sets may reference a register file; an application set
-                // that does so is rejected.
-                if (xmlLocSet.RegisterFileRef != null)
-                    throw new ConfigFileError("RegisterFileRef found in " + scope + "  RegisterFileRef elements should only be defined inside Platform location sets, not Application location sets.");
-
-                Location[] locsInSet = this.LoadLabels(xmlLocSet.Id, scope, xmlLocSet.Labels);
-                foreach (Location newLoc in locsInSet)
+                foreach (ZalteVan.COMMIFNet.TestLibrary.XML.LocationSet xmlLocSet in XMLConfig.LocationSets)
                 {
-                    // Duplicate names are checked only within this set here; a clash with a
-                    // location already in the library is left to TestLib.Locations.Add.
-                    if (locSet.Locations.Contains(newLoc.Name))
-                        throw new ConfigFileError("Duplicate location '" + newLoc.Name + "' in " + scope);
-                    locSet.Locations.Add(newLoc);
-                    this.TestLib.Locations.Add(newLoc);
-                    // Each location reports selection changes to the library, so the library can
-                    // track which locations are selected.
-                    newLoc.SelectedChanged += new SelectedChangedEventHandler(TestLib.LocationSelectedChanged);
-                    locationList.Add(newLoc.Name);
+                    LocationSet locSet = new LocationSet(xmlLocSet.Id);
+                    string scope = "location set '" + xmlLocSet.Id + "', application '" + this.Name + "'.";
+
+                    if (xmlLocSet.Labels == null)
+                        throw new ConfigFileError("Expected to find a Labels element in " + scope);
+                    // Only Platform location sets may reference a register file; an application set
+                    // that does so is rejected.
+                    if (xmlLocSet.RegisterFileRef != null)
+                        throw new ConfigFileError("RegisterFileRef found in " + scope + "  RegisterFileRef elements should only be defined inside Platform location sets, not Application location sets.");
+
+                    Location[] locsInSet = this.LoadLabels(xmlLocSet.Id, scope, xmlLocSet.Labels);
+                    foreach (Location newLoc in locsInSet)
+                    {
+                        // Duplicate names are checked only within this set here; a clash with a
+                        // location already in the library is left to TestLib.Locations.Add.
+                        if (locSet.Locations.Contains(newLoc.Name))
+                            throw new ConfigFileError("Duplicate location '" + newLoc.Name + "' in " + scope);
+                        locSet.Locations.Add(newLoc);
+                        this.TestLib.Locations.Add(newLoc);
+                        // Each location reports selection changes to the library, so the library can
+                        // track which locations are selected.
+                        newLoc.SelectedChanged += new SelectedChangedEventHandler(TestLib.LocationSelectedChanged);
+                        locationList.Add(newLoc.Name);
+                    }
+
+                    // The set's duplicate check comes after its locations were already added to the
+                    // library; the catch below removes them again.
+                    if (this.TestLib.LocationSets.Contains(locSet.Name))
+                        throw new ConfigFileError("Duplicate " + scope);
+                    this.TestLib.LocationSets.Add(locSet);
+                    locationSetList.Add(locSet.Name);
                 }
 
-                // The set's duplicate check comes after its locations were already added to the
-                // library, so a duplicate set name still leaves those locations behind.
-                if (this.TestLib.LocationSets.Contains(locSet.Name))
-                    throw new ConfigFileError("Duplicate " + scope);
-                this.TestLib.LocationSets.Add(locSet);
-                locationSetList.Add(locSet.Name);
+                // These name arrays are what the next Load uses to remove this application's items.
+                LocationSets = locationSetList.ToArray();
+                Locations = locationList.ToArray();
+
+
+                string appScope = "application '" + Name + "'.";
+
+                foreach (ZalteVan.COMMIFNet.TestLibrary.XML.Command xmlCmd in XMLConfig.Commands)
+                {
+                    // Commands are loaded after the locations, so a command can see this application's
+                    // locations in the library.
+                    Command cmd = Command.LoadCommand(this.TestLib, appScope, xmlCmd);
+                    if (this.TestLib.Commands.Contains(cmd.Name))
+                        throw new ConfigFileError("Duplicate command '" + cmd.Name + "', " + appScope);
+                    this.TestLib.Commands.Add(cmd);
+                    commandList.Add(cmd.Name);
+                }
+                Commands = commandList.ToArray();
             }
-
-            // These name arrays are what the next Load uses to remove this application's items.
-            LocationSets = locationSetList.ToArray();
-            Locations = locationList.ToArray();
-
-
-            string appScope = "application '" + Name + "'.";
-
-            foreach (ZalteVan.COMMIFNet.TestLibrary.XML.Command xmlCmd in XMLConfig.Commands)
+            catch
             {
-                // Commands are loaded after the locations, so a command can see this application's
-                // locations in the library.
-                Command cmd = Command.LoadCommand(this.TestLib, appScope, xmlCmd);
-                if (this.TestLib.Commands.Contains(cmd.Name))
-                    throw new ConfigFileError("Duplicate command '" + cmd.Name + "', " + appScope);
-                this.TestLib.Commands.Add(cmd);
-                commandList.Add(cmd.Name);
+                foreach (string str in commandList)
+                    this.TestLib.Commands.Remove(str);
+                foreach (string str in locationSetList)
+                    this.TestLib.LocationSets.Remove(str);
+                foreach (string str in locationList)
+                    this.TestLib.Locations.Remove(str);
+                throw;
             }
-            Commands = commandList.ToArray();
 
 
-            // Set last, so CurrentApplication only changes when every item loaded without error.
+            // Set last, so CurrentApplication names this application only when every item loaded
+            // without error.
             this.TestLib.CurrentApplication = this;
         }
 

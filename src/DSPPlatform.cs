@@ -60,13 +60,14 @@ namespace ZalteVan.COMMIFNet.TestLibrary {
 				regFiles[regfile.TypeId.ToString()] = regfile;
 			}
 			// All of TestLib's command and location state is replaced before parsing, so if a
-			// ConfigFileError is thrown partway, TestLib is left partly filled. CurrentDSPPlatform
-			// is only set at the very end.
+			// ConfigFileError is thrown partway, TestLib is left partly filled with no platform
+			// current. CurrentDSPPlatform is only set to this one at the very end.
 			TestLib.Commands = new CommandCollection();
 			TestLib.LocationSets = new LocationSetCollection();
 			TestLib.Locations = new LocationCollection(false);
 			TestLib.InternalSelectedLocations = new List<Location>();
 			TestLib.SelectedLocations = new SelectedLocationCollection(TestLib.InternalSelectedLocations);
+			TestLib.CurrentDSPPlatform = null;
 			TestLib.CurrentApplication = null;
 			foreach (XML.LocationSet locset in XMLConfig.LocationSets) {
 				LocationSet loaded_locset = new LocationSet(locset.Id);
@@ -245,7 +246,7 @@ namespace ZalteVan.COMMIFNet.TestLibrary {
 				case XML.TypeInputSelects.ReadWriteHidden: ret.AccessMode = AccessMode.ReadWrite; break;
 				case XML.TypeInputSelects.WriteOnlyHidden: ret.AccessMode = AccessMode.WriteOnly; break;
 				case XML.TypeInputSelects.SDARW: ret.AccessMode = AccessMode.ReadWrite; break;
-				case XML.TypeInputSelects.SDARO: ret.AccessMode = AccessMode.ReadWrite; break;
+				case XML.TypeInputSelects.SDARO: ret.AccessMode = AccessMode.ReadOnly; break;
 				case XML.TypeInputSelects.SDAHW: ret.AccessMode = AccessMode.ReadWrite; break;
 				case XML.TypeInputSelects.SDAMixed: ret.AccessMode = AccessMode.Mixed; break;
 				case XML.TypeInputSelects.SDAHidden: ret.AccessMode = AccessMode.ReadOnly; break;

@@ -70,6 +70,15 @@ namespace ZalteVan.COMMIFNet.TestLibrary.Tests
             Assert.Equal(0x10200u, Lib.Commands["Echo"].Mask);
         }
 
+        [Fact]
+        public void SDAReadOnlyRegisterIsReadOnly()
+        {
+            LoadConfig("<DSPPlatform Name='T' ICCode='1'><RegisterFile TypeId='RF'><Register Id='A' Addr='0' Type='SDARO'/></RegisterFile>"
+                + "<LocationSet Id='S' Bus='X' StartAddress='0'><RegisterFileRef Id='RF'/></LocationSet></DSPPlatform>");
+            Lib.DSPPlatforms.Single(p => p.Name == "T").Load();
+            Assert.Equal(AccessMode.ReadOnly, Lib.Locations["S.A"].AccessMode);
+        }
+
         [Theory]
         [InlineData("<RegisterFile TypeId='RF'><Register Id='A' Addr='0'/><Register Id='A' Addr='1'/></RegisterFile>"
             + "<LocationSet Id='S' Bus='X' StartAddress='0'><RegisterFileRef Id='RF'/></LocationSet>",
@@ -94,8 +103,11 @@ namespace ZalteVan.COMMIFNet.TestLibrary.Tests
         public void PlatformLoadRefusesBadInput(string platform, string message)
         {
             LoadConfig("<DSPPlatform Name='T' ICCode='1'>" + platform + "</DSPPlatform>");
+            Lib.DSPPlatforms[0].Load();
             ConfigFileError error = Assert.Throws<ConfigFileError>(() => Lib.DSPPlatforms.Single(p => p.Name == "T").Load());
             Assert.Contains(message, error.Message);
+            // The sample platform's items are gone, so it is no longer current.
+            Assert.Null(Lib.CurrentDSPPlatform);
         }
 
         [Fact]
@@ -124,6 +136,25 @@ namespace ZalteVan.COMMIFNet.TestLibrary.Tests
             app.Load();
             Assert.Equal(locations, Lib.Locations.Count);
             Assert.Empty(Lib.SelectedLocations);
+        }
+
+        [Fact]
+        public void FailedApplicationLoadLeavesNoItems()
+        {
+            LoadConfig("<Application Name='Bad' Platform='SampleDSP'>"
+                + "<LocationSet Id='B'><Labels><Label Id='L' Address='X[0x9100]' Type='RW'/></Labels></LocationSet>"
+                + "<LocationSet Id='CTRL'><Labels/></LocationSet></Application>");
+            Lib.DSPPlatforms[0].Load();
+            Application app = Lib.Applications.Single(a => a.Name == "SampleApp");
+            app.Load();
+            Assert.Throws<ConfigFileError>(() => Lib.Applications.Single(a => a.Name == "Bad").Load());
+            Assert.Null(Lib.CurrentApplication);
+            Assert.False(Lib.Locations.Contains("B.L"));
+            Assert.False(Lib.LocationSets.Contains("B"));
+
+            // The sample application loads again after the failure.
+            app.Load();
+            Assert.Same(app, Lib.CurrentApplication);
         }
 
         [Fact]
